@@ -44,7 +44,7 @@ namespace PrilaNo.Registry
     }
     public static void Execute(string fileName, bool directAction, System.Collections.Generic.Dictionary<string, string> vars)
     {
-      using (var fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open))
+      using (var fs = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
         Execute(fs, directAction, vars);
     }
   }

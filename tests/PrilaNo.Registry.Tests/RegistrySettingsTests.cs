@@ -42,7 +42,9 @@ namespace PrilaNo.Registry.Tests
             <Key name='Text' value='Hello %Who%'/><Key name='Count' value='42' valuetype='int'/>
           </Branch><Branch name='Empty'/></Branch></Branch></Branch></Registry>");
         var vars = new Dictionary<string, string> { { "Root", "PrilaNoApply" }, { "Who", "World" } };
-        RegistrySettings.Execute(fileName, true, vars);
+        // A file another reader holds open may only be read, as a read-only file.
+        using (File.OpenRead(fileName))
+          RegistrySettings.Execute(fileName, true, vars);
 
         using (var key = Open(@"PrilaNoApply\Inner"))
         {
