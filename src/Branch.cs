@@ -84,7 +84,7 @@ namespace PrilaNo.Registry
         try
         {
           if (!RegistryHlp.HasSubKey(registryKey, Name))
-            registryKey.CreateSubKey(Name);
+            registryKey.CreateSubKey(Name).Close();
         }
         finally
         {
@@ -216,10 +216,18 @@ namespace PrilaNo.Registry
       else
       {
         result = _parent.GetRegistryKey();
-        if (result != null && RegistryHlp.HasSubKey(result, Name))
-          return result.OpenSubKey(Name, true);
-        else
-          return null;
+        try
+        {
+          if (result != null && RegistryHlp.HasSubKey(result, Name))
+            return result.OpenSubKey(Name, true);
+          else
+            return null;
+        }
+        finally
+        {
+          if (result != null)
+            result.Close();
+        }
       }
     }
   }
