@@ -204,7 +204,6 @@ namespace PrilaNo.Registry
     /// </summary>
     public RegistryKey GetRegistryKey()
     {
-      RegistryKey result;
       if (_parent == null)
         switch (Name.ToUpper())
         {
@@ -215,18 +214,18 @@ namespace PrilaNo.Registry
         }
       else
       {
-        result = _parent.GetRegistryKey();
+        var registryKey = _parent.GetRegistryKey();
         try
         {
-          if (result != null && RegistryHlp.HasSubKey(result, Name))
-            return result.OpenSubKey(Name, true);
+          if (registryKey != null && RegistryHlp.HasSubKey(registryKey, Name))
+            return registryKey.OpenSubKey(Name, true);
           else
             return null;
         }
         finally
         {
-          if (result != null)
-            result.Close();
+          if (registryKey != null)
+            registryKey.Close();
         }
       }
     }
